@@ -14,7 +14,7 @@ namespace TorreTra.CacheRemoval
             try
             {
                 if (args == null || args.Length == 0) return;
-                string path = ClearInvalidChars(args[0]).ToLower();
+                string path = ClearInvalidChars(args[0]).ToLowerInvariant();
                 // A trailing backslash would escape the closing quote in the RMDIR argument below.
                 if (path.EndsWith("\\")) path = path.Substring(0, path.Length - 1);
                 Process[] processes = Process.GetProcessesByName("TorreTra");
